@@ -240,6 +240,7 @@ namespace ASCOM.QUANETIX
         private bool C_ImageReady;
         private int seconds;
         private bool isSubFrame;
+        private bool isBinPacked;
         private int C_StartX;
         private int C_StartY;
         private int C_StandardStartX;
@@ -1061,10 +1062,8 @@ namespace ASCOM.QUANETIX
                         if (C_CoolerOn == true)
                         {
                             Dll.C_TempControl(DevName, C_TargetTemp, C_MaxPWM, currentTemp, currentPWM);
-                            // PWM 0-255 maps to 0-100 percent, and the +0.5 offset is applied on
-                            // top of that. For example, a PWM of 255 gives 100.5 and a PWM of 0
-                            // gives 0.5.
-                            C_CoolerPower = ((double)currentPWM[0] / 255.0) * 100.0 + 0.5;
+                            // PWM 0-255 maps to 0-100 percent.
+                            C_CoolerPower = ((double)currentPWM[0] / 255.0) * 100.0;
                             C_CCDTEMP = currentTemp[0];
                         }
                         else
@@ -1383,13 +1382,15 @@ namespace ASCOM.QUANETIX
                 // Bin 3 is read out with HBIN = 1 and VBIN = 3, so three horizontally adjacent
                 // 16-bit samples arrive as 6 bytes and are summed here into one pixel. The sum is
                 // written back into the same buffer at two bytes per pixel; because j never gets
-                // ahead of ii, no source byte is overwritten before it is read.
-                if (Binning == 3)
+                // ahead of ii, no source byte is overwritten before it is read. The packing is
+                // done once per frame, so that a second read decodes the same image.
+                if (Binning == 3 && !isBinPacked)
                 {
-                    // The loop bound is in source bytes: C_NumY rows * LineSize pixels * 6 bytes.
-                    // For example, 375 rows * 682 * 6 = 1,534,500 bytes, which is well inside the
-                    // 15,000,000-byte ImgData buffer.
-                    for (; ii < (ulong)C_NumY * (ulong)LineSize * 6; )
+                    // The loop bound is in source bytes: every row the camera delivered
+                    // (reg.VerticalSize) * LineSize pixels * 6 bytes. For example, 500 rows * 682
+                    // * 6 = 2,046,000 bytes, which is well inside the 15,000,000-byte ImgData
+                    // buffer.
+                    for (; ii < (ulong)reg.VerticalSize * (ulong)LineSize * 6; )
                     {
                         temp = (long)(ImgData[ii + 1] + ImgData[ii] * 256 + ImgData[ii + 3] + ImgData[ii + 2] * 256 + ImgData[ii + 5] + ImgData[ii + 4] * 256);
                         // A sum of three 16-bit samples can reach 3 * 65535, so it is clamped to
@@ -1409,9 +1410,9 @@ namespace ASCOM.QUANETIX
                 // Bin 4 is programmed as HBIN = 2 and VBIN = 4, so each output pixel is made from
                 // two samples (4 bytes). The sum is clamped and packed in place as in the bin-3
                 // case.
-                if (Binning == 4)
+                if (Binning == 4 && !isBinPacked)
                 {
-                    for (; ii < (ulong)C_NumY * (ulong)LineSize * 4; )
+                    for (; ii < (ulong)reg.VerticalSize * (ulong)LineSize * 4; )
                     {
                         temp = (long)(ImgData[ii + 1] + ImgData[ii] * 256 + ImgData[ii + 3] + ImgData[ii + 2] * 256);
                         if (temp > C_MaxADU)
@@ -1424,6 +1425,7 @@ namespace ASCOM.QUANETIX
                         j = j + 2;
                     }
                 }
+                isBinPacked = true;
 
                 ii = 0;
                 j = 0;
@@ -1460,10 +1462,8 @@ namespace ASCOM.QUANETIX
                     ii += (ulong)(aewr * 2);
                     for (int k = 0; k < KKKK; k++)
                     {
-                        // Binned-1x and 2x data is read with the high byte first (ImgData[ii] *
-                        // 256 + ImgData[ii + 1]); ImageArrayVariant reads the same buffer with the
-                        // bytes the other way round, so the two properties return different values
-                        // for the same frame.
+                        // Samples are read with the high byte first (ImgData[ii] * 256 +
+                        // ImgData[ii + 1]).
                         C_ImageArray[k, i] = (ushort)(ImgData[ii + 1] + ImgData[ii] * 256);
                         ii += 2;
                         j++;
@@ -1504,91 +1504,8 @@ namespace ASCOM.QUANETIX
         {
             get
             {
-                while (!C_Connected)
-                {
-                    throw new System.Exception("The method or operation is not implemented.");
-                }
-                while (!C_ImageReady)
-                {
-                    Thread.Sleep(20);
-                }
-
-                // ImageArrayVariant does not use the reg.TopSkipPix offset and does not do the
-                // bin-3 or bin-4 packing. It reads the buffer starting at byte 0, taking the low
-                // byte first.
-                int[,] C_ImageArray = new int[C_NumX, C_NumY];
-                int LineSize = 0;
-                int Binning = C_BinY;
-                int ClampRows = C_StandardStartX;
-                if (Binning == 1)
-                {
-                    LineSize = 2048;
-                }
-                else if (Binning == 2)
-                {
-                    LineSize = 1024;
-                }
-                else if (Binning == 3)
-                {
-                    LineSize = 682;
-                }
-                else if (Binning == 4)
-                {
-                    LineSize = 512;
-                }
-
-                int ii = 0;
-                int j = 0;
-                int ljzh = LineSize;
-                int KKKK = C_NumX;
-                int aewr = ClampRows;
-                int KSTX;//起始行
-                if (isSubFrame)
-                {
-                    KSTX = 0;
-                }
-                else
-                {
-                    KSTX = C_StandardStartY;
-                }
-
-                for (int i = 0; i < KSTX; i++)
-                {
-                    ii += ljzh * 2;
-                }
-
-                for (int i = 0; i < C_NumY; i++)
-                {
-                    ii += aewr * 2;
-                    for (int k = 0; k < KKKK; k++)
-                    {
-                        C_ImageArray[k, i] = (ushort)(ImgData[ii] + ImgData[ii + 1] * 256);
-                        ii += 2;
-                        j++;
-
-                    }
-                    ii = ii + (ljzh - aewr - KKKK) * 2;
-                }
-
-                if(isSubFrame)
-                {
-                    for (int i = 0; i < C_NumX; i++)
-                    {
-                        C_ImageArray[i, 0] = 0;
-                        C_ImageArray[i, 1] = 0;
-
-                        C_ImageArray[i, C_NumY - 1] = 0;
-                        C_ImageArray[i, C_NumY - 2] = 0;
-                    }
-                    for (int j1 = 0; j1 < C_NumY; j1++)
-                    {
-                        C_ImageArray[0, j1] = 0;
-                        C_ImageArray[C_NumX - 1, j1] = 0;
-                    }
-
-                }
-
-                return (int[,])C_ImageArray;
+                // The same frame as ImageArray gives.
+                return ImageArray;
             }
         }
 
@@ -1837,6 +1754,7 @@ namespace ASCOM.QUANETIX
         public void Download()
         {
             Dll.C_readUSB2B(reg.devname, P_Size, Total_P[0], ImgData, Posi);
+            isBinPacked = false;
         }
 
         public void StartExposure(double Duration, bool Light)
