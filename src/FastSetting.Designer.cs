@@ -70,13 +70,13 @@ namespace ASCOM.QUANETIX
             // 
             // progressBarExpTime
             // 
-            this.progressBarExpTime.Location = new System.Drawing.Point(4, 32);
+            this.progressBarExpTime.Location = new System.Drawing.Point(4, 40);
             this.progressBarExpTime.Name = "progressBarExpTime";
             this.progressBarExpTime.Size = new System.Drawing.Size(292, 10);
             // 
             // progressBarDownload
             // 
-            this.progressBarDownload.Location = new System.Drawing.Point(4, 46);
+            this.progressBarDownload.Location = new System.Drawing.Point(4, 54);
             this.progressBarDownload.Name = "progressBarDownload";
             this.progressBarDownload.Size = new System.Drawing.Size(292, 10);
             // 
@@ -88,7 +88,7 @@ namespace ASCOM.QUANETIX
             // 
             // FastSetting
             // 
-            this.ClientSize = new System.Drawing.Size(300, 60);
+            this.ClientSize = new System.Drawing.Size(300, 66);
             this.ControlBox = false;
             this.Controls.Add(this.button1);
             this.Controls.Add(this.labelGain);
