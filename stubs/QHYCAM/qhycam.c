@@ -88,7 +88,7 @@ void sendRegisterQHYCCDOld(CCDREG r, unsigned int P_Size, unsigned int *Total_P,
     unsigned long bytes = 2UL * (r.TopSkipPix + (unsigned long)r.LineSize * r.VerticalSize);
     reg = r;
     reg.devname = NULL;
-    *Total_P = (bytes + P_Size - 1) / P_Size;
+    *Total_P = P_Size ? (bytes + P_Size - 1) / P_Size : 0;
 }
 
 void beginVideo(char *devname)
