@@ -617,6 +617,7 @@ namespace ASCOM.QUANETIX
                 {
                     C_Clamp = true;
                 }
+                P.Dispose();
 
                 // The quick-settings button only tells normal speed (code 0) apart from everything
                 // else, so slow (code 2) is also shown as "High Speed".
@@ -675,7 +676,8 @@ namespace ASCOM.QUANETIX
 
         public void Dispose()
         {
-            // Clean up the tracelogger and util objects
+            // Disconnect, then clean up the tracelogger and util objects
+            Connected = false;
             tl.Enabled = false;
             tl.Dispose();
             tl = null;
@@ -860,6 +862,7 @@ namespace ASCOM.QUANETIX
                             isShowProgressBar = true;
                             FS.Height = 88;
                         }
+                        P.Dispose();
 
                         // The filter polling timer starts only after a successful open, because
                         // its handler sends commands to the device by name.
@@ -955,8 +958,7 @@ namespace ASCOM.QUANETIX
             tl.LogMessage("AbortExposure", "Abort Exposure");
 
             // While exposing, the capture is cancelled in the DLL and the exposure thread is
-            // aborted. Because C_ImageReady stays false, any ImageArray call that is waiting keeps
-            // waiting.
+            // aborted. Because C_ImageReady stays false, an ImageArray call then throws.
             if (C_CameraState == CameraStates.cameraExposing)
             {
                 Dll.sendAbortCapture(DevName);
@@ -1045,6 +1047,7 @@ namespace ASCOM.QUANETIX
                     }
 
                     Common.FastSettingChanged = false;
+                    P.Dispose();
                 }
 
                 // Each read alternates between two jobs. On even reads, it runs the cooler control
@@ -1334,10 +1337,13 @@ namespace ASCOM.QUANETIX
                     throw new System.Exception("The method or operation is not implemented.");
                 }
 
-                // This blocks the caller until the exposure thread sets C_ImageReady. It has no
-                // timeout, so if the exposure never completes, the call never returns.
+                // This blocks the caller until the exposure thread sets C_ImageReady. When no
+                // exposure thread is running and no image is ready, because none was started or
+                // it was aborted, no image will come.
                 while (!C_ImageReady)
                 {
+                    if ((thread == null || !thread.IsAlive) && !C_ImageReady)
+                        throw new ASCOM.InvalidOperationException("Call to ImageArray when no image is ready!");
                     Thread.Sleep(20);
                 }
 
@@ -2085,61 +2091,73 @@ namespace ASCOM.QUANETIX
                 DateTime currentTime = DateTime.Now;
                 int tempTime = 0;
 
-                // The maximum is set to 1 first, so that a zero-length exposure still fills the
-                // bar at the end and setting Value = 0 is always valid.
-                FS.progressBarExpTime.Maximum = 1;
-                FS.progressBarExpTime.Value = 0;
+                // The bars belong to the quick-settings window's thread, so each change is posted
+                // to it with BeginInvoke, which never waits for that thread. The maximum is set to
+                // 1 first, so that a zero-length exposure still fills the bar at the end and
+                // setting Value = 0 is always valid.
+                FS.BeginInvoke((MethodInvoker)delegate
+                {
+                    FS.progressBarExpTime.Maximum = 1;
+                    FS.progressBarExpTime.Value = 0;
+                });
                 if (reg.Exptime > 0)  //在曝光时
                 {
-                    FS.progressBarExpTime.Maximum = (int)(reg.Exptime);
+                    int expMaximum = (int)(reg.Exptime);
+                    FS.BeginInvoke((MethodInvoker)delegate { FS.progressBarExpTime.Maximum = expMaximum; });
                     while (tempTime < (int)(reg.Exptime) && onForceStop == false)
                     {
                         Thread.Sleep(10);
-                        // The progress controls are updated from the exposure thread, not the UI
-                        // thread.
-                        FS.progressBarExpTime.Value = tempTime;
+                        int shownTime = tempTime;
+                        FS.BeginInvoke((MethodInvoker)delegate { FS.progressBarExpTime.Value = shownTime; });
 
                         DateTime nowTime = DateTime.Now;
                         tempTime = (int)((nowTime.Ticks - currentTime.Ticks) / 10000);
                     }
                 }
-                FS.progressBarExpTime.Value = FS.progressBarExpTime.Maximum;  //进度条 达到最大值
+                FS.BeginInvoke((MethodInvoker)delegate { FS.progressBarExpTime.Value = FS.progressBarExpTime.Maximum; });  //进度条 达到最大值
 
 
                 onForceStop = false;
 
                 C_CameraState = CameraStates.cameraReading;   //停止曝光，开始读取图像
 
-                FS.progressBarDownload.Value = 0;
-                FS.progressBarDownload.Maximum = 200;
+                FS.BeginInvoke((MethodInvoker)delegate
+                {
+                    FS.progressBarDownload.Value = 0;
+                    FS.progressBarDownload.Maximum = 200;
+                });
 
                 C_CameraState = CameraStates.cameraDownload;
                 threadDownload = new Thread(() => Download());      //读取图像
                 threadDownload.Start();
 
-                FS.progressBarDownload.Value = 0;
+                FS.BeginInvoke((MethodInvoker)delegate { FS.progressBarDownload.Value = 0; });
                 // Total_P was filled by the register upload. When it is 0, the download bar keeps
                 // the maximum of 200 set above.
                 if (Total_P[0] > 0)
                 {
-                    FS.progressBarDownload.Maximum = (int)Total_P[0];
+                    int downloadMaximum = (int)Total_P[0];
+                    FS.BeginInvoke((MethodInvoker)delegate { FS.progressBarDownload.Maximum = downloadMaximum; });
                 }
 
                 Posi[0] = 0;
                 while ((int)(threadDownload.ThreadState) <= 0)   //若下载图像的线程在运行，则显示下载图像的进度条
                 {
                     int temp = (int)Posi[0];
-                    if (temp > 0 && temp < FS.progressBarDownload.Maximum)
+                    FS.BeginInvoke((MethodInvoker)delegate
                     {
-                        FS.progressBarDownload.Value = temp;
-                    }
+                        if (temp > 0 && temp < FS.progressBarDownload.Maximum)
+                        {
+                            FS.progressBarDownload.Value = temp;
+                        }
+                    });
                     Thread.Sleep(10);
                 }
-                FS.progressBarDownload.Value = FS.progressBarDownload.Maximum;
+                FS.BeginInvoke((MethodInvoker)delegate { FS.progressBarDownload.Value = FS.progressBarDownload.Maximum; });
             }
 
             // Setting the state to idle before ImageReady releases StartExposure's wait first.
-            // ImageArray, meanwhile, waits only on C_ImageReady.
+            // ImageArray, meanwhile, waits on C_ImageReady, which is set before this thread ends.
             C_CameraState = CameraStates.cameraIdle;
             C_ImageReady = true;
 

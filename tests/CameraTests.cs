@@ -5,6 +5,7 @@ using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ASCOM.DeviceInterface;
 using ASCOM.QUANETIX;
@@ -206,6 +207,8 @@ public class CameraTests : IDisposable
         Assert.Equal(CameraStates.cameraIdle, camera.CameraState);
         Thread.Sleep(200);
         Assert.False(camera.ImageReady);
+        Task<object> read = Task.Run(() => camera.ImageArray);
+        Assert.IsType<ASCOM.InvalidOperationException>(Assert.Throws<AggregateException>(() => read.Wait(2000)).InnerException);
 
         Expose(0.1, 1);
         Assert.True(camera.ImageReady);
@@ -238,6 +241,7 @@ public class CameraTests : IDisposable
     [Fact]
     public void QuickSettingsReachTheNextExposureAndAreSaved()
     {
+        Control.CheckForIllegalCrossThreadCalls = true;
         Connect("ShowProgressBar", "true", "EffectiveAreaOnly", "false");
         FastSetting window = QuickSettings();
         window.numericGain.Value = 50;
@@ -248,6 +252,7 @@ public class CameraTests : IDisposable
         WaitFor(() => window.progressBarExpTime.Value > 300, 5);
         Assert.InRange(window.progressBarExpTime.Value, 301, window.progressBarExpTime.Maximum - 1);
         WaitFor(() => camera.ImageReady, 10);
+        Application.DoEvents();
         Assert.Equal(Binned(1, 0, 0, gain: 50, ms: 1000), ((int[,])camera.ImageArray)[0, 0]);
         Assert.Equal(970, window.progressBarExpTime.Value);
         Assert.Equal(126, window.progressBarDownload.Value);
