@@ -1339,7 +1339,8 @@ namespace ASCOM.QUANETIX
 
                 // This blocks the caller until the exposure thread sets C_ImageReady. When no
                 // exposure thread is running and no image is ready, because none was started or
-                // it was aborted, no image will come.
+                // it was aborted, no image will come. C_ImageReady is read again after IsAlive,
+                // because the thread sets it just before it ends.
                 while (!C_ImageReady)
                 {
                     if ((thread == null || !thread.IsAlive) && !C_ImageReady)
