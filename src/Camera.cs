@@ -1332,7 +1332,7 @@ namespace ASCOM.QUANETIX
         {
             get
             {
-                while (!C_Connected)
+                if (!C_Connected)
                 {
                     throw new System.Exception("The method or operation is not implemented.");
                 }
@@ -1355,7 +1355,7 @@ namespace ASCOM.QUANETIX
                 int Binning = C_BinY;
                 // The horizontal offset into each row is C_StandardStartX, the start column after
                 // the effective-area shift made in ChangeStartValue.
-                int ClampRows = C_StandardStartX;
+                int StartColumn = C_StandardStartX;
                 // LineSize is the stride, in output pixels, of one row in the buffer after
                 // binning: 2048/1, 2048/2, 2048/3 (rounded down to 682), and 2048/4. Any other
                 // BinY leaves it at 0, and then the row arithmetic below goes negative.
@@ -1399,7 +1399,7 @@ namespace ASCOM.QUANETIX
                     // buffer.
                     for (; ii < (ulong)reg.VerticalSize * (ulong)LineSize * 6; )
                     {
-                        temp = (long)(ImgData[ii + 1] + ImgData[ii] * 256 + ImgData[ii + 3] + ImgData[ii + 2] * 256 + ImgData[ii + 5] + ImgData[ii + 4] * 256);
+                        temp = ImgData[ii + 1] + ImgData[ii] * 256 + ImgData[ii + 3] + ImgData[ii + 2] * 256 + ImgData[ii + 5] + ImgData[ii + 4] * 256;
                         // A sum of three 16-bit samples can reach 3 * 65535, so it is clamped to
                         // C_MaxADU before being split into a high byte and a low byte. Without the
                         // clamp the (byte) casts would wrap the value.
@@ -1421,7 +1421,7 @@ namespace ASCOM.QUANETIX
                 {
                     for (; ii < (ulong)reg.VerticalSize * (ulong)LineSize * 4; )
                     {
-                        temp = (long)(ImgData[ii + 1] + ImgData[ii] * 256 + ImgData[ii + 3] + ImgData[ii + 2] * 256);
+                        temp = ImgData[ii + 1] + ImgData[ii] * 256 + ImgData[ii + 3] + ImgData[ii + 2] * 256;
                         if (temp > C_MaxADU)
                         {
                             temp = C_MaxADU;
@@ -1435,51 +1435,48 @@ namespace ASCOM.QUANETIX
                 isBinPacked = true;
 
                 ii = 0;
-                j = 0;
-                int ljzh = LineSize;
-                int KKKK = C_NumX;
-                int aewr = ClampRows;
-                int KSTX;//起始行
+                int StartRow;
                 // For a subframe the camera has already skipped the top rows in hardware (SKIP_TOP
                 // = C_StandardStartY in Exposure), so no rows are skipped here. For a full frame
                 // the start row is skipped in software.
                 if (isSubFrame)
                 {
-                    KSTX = 0;
+                    StartRow = 0;
                 }
                 else
                 {
-                    KSTX = C_StandardStartY;
+                    StartRow = C_StandardStartY;
                 }
 
 
                 // The cursor is reset to the start of the pixel data. The bin-3 and bin-4 packing
                 // above wrote its output starting at this same offset.
                 ii = (ulong)reg.TopSkipPix * 2;
-                for (int i = 0; i < KSTX; i++)
+                for (int i = 0; i < StartRow; i++)
                 {
-                    ii += (ulong)(ljzh * 2);
+                    ii += (ulong)(LineSize * 2);
                 }
 
                 for (int i = 0; i < C_NumY; i++)
                 {
-                    // Each row is read as aewr pixels of left offset, then KKKK pixels of image,
-                    // then the rest of the stride, which is (ljzh - aewr - KKKK) pixels. For
-                    // example, at 1x1 with StartX 0 and NumX 2048, the skip after each row is 0.
-                    ii += (ulong)(aewr * 2);
-                    for (int k = 0; k < KKKK; k++)
+                    // Each row is read as StartColumn pixels of left offset, then C_NumX pixels of
+                    // image, then the rest of the stride, which is (LineSize - StartColumn - C_NumX)
+                    // pixels. For example, at 1x1 with StartX 0 and NumX 2048, the skip after each
+                    // row is 0.
+                    ii += (ulong)(StartColumn * 2);
+                    for (int k = 0; k < C_NumX; k++)
                     {
                         // Samples are read with the high byte first (ImgData[ii] * 256 +
                         // ImgData[ii + 1]).
-                        C_ImageArray[k, i] = (ushort)(ImgData[ii + 1] + ImgData[ii] * 256);
+                        C_ImageArray[k, i] = ImgData[ii + 1] + ImgData[ii] * 256;
                         ii += 2;
-                        j++;
 
                     }
-                    // This stays in step with the stride only while aewr + KKKK <= ljzh. If StartX
-                    // + NumX is larger than the row width, the skip is negative; the cast to ulong
-                    // then wraps it, and the cursor moves far past the end of the buffer.
-                    ii = ii + (ulong)((ljzh - aewr - KKKK) * 2);
+                    // This stays in step with the stride only while StartColumn + C_NumX <=
+                    // LineSize. If StartX + NumX is larger than the row width, the skip is
+                    // negative; the cast to ulong then wraps it, and the cursor moves far past the
+                    // end of the buffer.
+                    ii = ii + (ulong)((LineSize - StartColumn - C_NumX) * 2);
                 }
 
                 // For subframes, the two top rows, the two bottom rows, and the first and last
