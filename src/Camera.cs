@@ -238,7 +238,7 @@ namespace ASCOM.QUANETIX
         private int C_NumX = 2048;
         private int C_NumY = 1500;
         private bool C_ImageReady;
-        private int seconds;
+        private int temperatureReads;
         private bool isSubFrame;
         private bool isBinPacked;
         private int C_StartX;
@@ -506,8 +506,8 @@ namespace ASCOM.QUANETIX
                     F.checkShowBar.Checked = true;
                 }
 
-                F.labelGainNum.Text = P.GetValue(s_csDriverID, "Gain", string.Empty).ToString();
-                F.labelOffsetNum.Text = P.GetValue(s_csDriverID, "Offset", string.Empty).ToString();
+                F.labelGainNum.Text = P.GetValue(s_csDriverID, "Gain", string.Empty);
+                F.labelOffsetNum.Text = P.GetValue(s_csDriverID, "Offset", string.Empty);
 
                 // The effective-area and progress-bar options are read only when connecting, so
                 // they can be edited only while disconnected.
@@ -1054,8 +1054,8 @@ namespace ASCOM.QUANETIX
                 // step, or, with the cooler off, sets PWM 0 and fan 255. On odd reads, with the
                 // cooler off, it reads the raw sensor temperature. That means the cooler is only
                 // regulated as often as the client polls this property.
-                seconds++;
-                if (seconds % 2 == 0)
+                temperatureReads++;
+                if (temperatureReads % 2 == 0)
                 {
                     // The USB temperature and cooler calls are skipped during readout and
                     // download, so they do not share the device with image transfer. While that
@@ -1066,7 +1066,7 @@ namespace ASCOM.QUANETIX
                         {
                             Dll.C_TempControl(DevName, C_TargetTemp, C_MaxPWM, currentTemp, currentPWM);
                             // PWM 0-255 maps to 0-100 percent.
-                            C_CoolerPower = ((double)currentPWM[0] / 255.0) * 100.0;
+                            C_CoolerPower = (currentPWM[0] / 255.0) * 100.0;
                             C_CCDTEMP = currentTemp[0];
                         }
                         else
@@ -1083,7 +1083,7 @@ namespace ASCOM.QUANETIX
                         {
                             // The raw value is scaled by 1.024 and truncated to a short before the
                             // DLL converts it to degrees.
-                            short I2CTemp = (short)(1.024 * (float)Dll.getDC201FromInterrupt(DevName));
+                            short I2CTemp = (short)(1.024 * Dll.getDC201FromInterrupt(DevName));
                             C_CCDTEMP = Dll.mVToDegree(I2CTemp);
                             C_CoolerPower = 0;
                         }
@@ -1561,7 +1561,7 @@ namespace ASCOM.QUANETIX
                 }
 
                 C_LastExposureStartTime = exposureStart.ToString("yyyy-MM-ddTHH:mm:ss");
-                tl.LogMessage("LastExposureStartTime Get", C_LastExposureStartTime.ToString());
+                tl.LogMessage("LastExposureStartTime Get", C_LastExposureStartTime);
                 return C_LastExposureStartTime;
             }
         }
@@ -1667,9 +1667,7 @@ namespace ASCOM.QUANETIX
                     else
                     {
 
-                        short mode = readoutMode;
-
-                        return mode;
+                        return readoutMode;
                     }
                 }
                 else
@@ -2078,7 +2076,6 @@ namespace ASCOM.QUANETIX
                 // not finished yet. This wait has no timeout.
                 while ((int)(threadDownload.ThreadState) <= 0)   //若下载图像的线程在运行
                 {
-                    int temp = (int)Posi[0];
                     Thread.Sleep(20);
                 }
             }
