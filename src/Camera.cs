@@ -490,11 +490,11 @@ namespace ASCOM.QUANETIX
 
                 if (P.GetValue(s_csDriverID, "EffectiveAreaOnly", string.Empty) == "false")
                 {
-                    F.checkBoxOnly.Checked = false;
+                    F.checkBoxEffectiveAreaOnly.Checked = false;
                 }
                 else
                 {
-                    F.checkBoxOnly.Checked = true;
+                    F.checkBoxEffectiveAreaOnly.Checked = true;
                 }
 
                 if (P.GetValue(s_csDriverID, "ShowProgressBar", string.Empty) == "false")
@@ -513,11 +513,11 @@ namespace ASCOM.QUANETIX
                 // they can be edited only while disconnected.
                 if (!C_Connected)
                 {
-                    F.checkBoxOnly.Enabled = true;
+                    F.checkBoxEffectiveAreaOnly.Enabled = true;
                 }
                 else
                 {
-                    F.checkBoxOnly.Enabled = false;
+                    F.checkBoxEffectiveAreaOnly.Enabled = false;
                 }
 
                 if (!C_Connected)
@@ -561,7 +561,7 @@ namespace ASCOM.QUANETIX
                     P.WriteValue(s_csDriverID, "FocusMode", "true", "");
                 }
 
-                if (F.checkBoxOnly.Checked == false)
+                if (F.checkBoxEffectiveAreaOnly.Checked == false)
                 {
                     P.WriteValue(s_csDriverID, "EffectiveAreaOnly", "false", "");
                 }
@@ -623,13 +623,13 @@ namespace ASCOM.QUANETIX
                 // else, so slow (code 2) is also shown as "High Speed".
                 if (Common.C_ReadoutSpeed == 0)
                 {
-                    FS.button1.BackColor = Color.FromArgb(128, 255, 128);
-                    FS.button1.Text = "Normal Speed";
+                    FS.buttonSpeed.BackColor = Color.FromArgb(128, 255, 128);
+                    FS.buttonSpeed.Text = "Normal Speed";
                 }
                 else
                 {
-                    FS.button1.BackColor = Color.FromArgb(255, 128, 128);
-                    FS.button1.Text = "High Speed";
+                    FS.buttonSpeed.BackColor = Color.FromArgb(255, 128, 128);
+                    FS.buttonSpeed.Text = "High Speed";
                 }
             }
         }
@@ -807,13 +807,13 @@ namespace ASCOM.QUANETIX
 
                         if (Common.C_ReadoutSpeed == 0)
                         {
-                            FS.button1.BackColor = Color.FromArgb(128, 255, 128);
-                            FS.button1.Text = "Normal Speed";
+                            FS.buttonSpeed.BackColor = Color.FromArgb(128, 255, 128);
+                            FS.buttonSpeed.Text = "Normal Speed";
                         }
                         else
                         {
-                            FS.button1.BackColor = Color.FromArgb(255, 128, 128);
-                            FS.button1.Text = "High Speed";
+                            FS.buttonSpeed.BackColor = Color.FromArgb(255, 128, 128);
+                            FS.buttonSpeed.Text = "High Speed";
                         }
 
                         if (P.GetValue(s_csDriverID, "TECProtect", string.Empty) == "false")

@@ -18,7 +18,7 @@ namespace ASCOM.QUANETIX
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.button1 = new System.Windows.Forms.Button();
+            this.buttonSpeed = new System.Windows.Forms.Button();
             this.labelGain = new System.Windows.Forms.Label();
             this.numericGain = new System.Windows.Forms.NumericUpDown();
             this.labelOffset = new System.Windows.Forms.Label();
@@ -30,13 +30,13 @@ namespace ASCOM.QUANETIX
             ((System.ComponentModel.ISupportInitialize)(this.numericOffset)).BeginInit();
             this.SuspendLayout();
             // 
-            // button1
+            // buttonSpeed
             // 
-            this.button1.Location = new System.Drawing.Point(4, 4);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(100, 23);
-            this.button1.Text = "Normal Speed";
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.buttonSpeed.Location = new System.Drawing.Point(4, 4);
+            this.buttonSpeed.Name = "buttonSpeed";
+            this.buttonSpeed.Size = new System.Drawing.Size(100, 23);
+            this.buttonSpeed.Text = "Normal Speed";
+            this.buttonSpeed.Click += new System.EventHandler(this.buttonSpeed_Click);
             // 
             // labelGain
             // 
@@ -90,7 +90,7 @@ namespace ASCOM.QUANETIX
             // 
             this.ClientSize = new System.Drawing.Size(300, 66);
             this.ControlBox = false;
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.buttonSpeed);
             this.Controls.Add(this.labelGain);
             this.Controls.Add(this.numericGain);
             this.Controls.Add(this.labelOffset);
@@ -108,7 +108,7 @@ namespace ASCOM.QUANETIX
 
         #endregion
 
-        public System.Windows.Forms.Button button1;
+        public System.Windows.Forms.Button buttonSpeed;
         private System.Windows.Forms.Label labelGain;
         public System.Windows.Forms.NumericUpDown numericGain;
         private System.Windows.Forms.Label labelOffset;

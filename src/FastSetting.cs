@@ -16,19 +16,19 @@ namespace ASCOM.QUANETIX
             InitializeComponent();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonSpeed_Click(object sender, EventArgs e)
         {
             if (Common.C_ReadoutSpeed == 0)
             {
                 Common.C_ReadoutSpeed = 1;
-                button1.BackColor = Color.FromArgb(255, 128, 128);
-                button1.Text = "High Speed";
+                buttonSpeed.BackColor = Color.FromArgb(255, 128, 128);
+                buttonSpeed.Text = "High Speed";
             }
             else
             {
                 Common.C_ReadoutSpeed = 0;
-                button1.BackColor = Color.FromArgb(128, 255, 128);
-                button1.Text = "Normal Speed";
+                buttonSpeed.BackColor = Color.FromArgb(128, 255, 128);
+                buttonSpeed.Text = "Normal Speed";
             }
             Common.FastSettingChanged = true;
         }

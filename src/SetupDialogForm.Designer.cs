@@ -30,7 +30,7 @@ namespace ASCOM.QUANETIX
             this.checkBoxTEC = new System.Windows.Forms.CheckBox();
             this.checkBoxClamp = new System.Windows.Forms.CheckBox();
             this.checkFocus = new System.Windows.Forms.CheckBox();
-            this.checkBoxOnly = new System.Windows.Forms.CheckBox();
+            this.checkBoxEffectiveAreaOnly = new System.Windows.Forms.CheckBox();
             this.checkShowBar = new System.Windows.Forms.CheckBox();
             this.cmdOK = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.trackBarGain)).BeginInit();
@@ -136,12 +136,12 @@ namespace ASCOM.QUANETIX
             this.checkFocus.Size = new System.Drawing.Size(316, 22);
             this.checkFocus.Text = "Focus mode";
             // 
-            // checkBoxOnly
+            // checkBoxEffectiveAreaOnly
             // 
-            this.checkBoxOnly.Location = new System.Drawing.Point(12, 242);
-            this.checkBoxOnly.Name = "checkBoxOnly";
-            this.checkBoxOnly.Size = new System.Drawing.Size(316, 22);
-            this.checkBoxOnly.Text = "Effective area only";
+            this.checkBoxEffectiveAreaOnly.Location = new System.Drawing.Point(12, 242);
+            this.checkBoxEffectiveAreaOnly.Name = "checkBoxEffectiveAreaOnly";
+            this.checkBoxEffectiveAreaOnly.Size = new System.Drawing.Size(316, 22);
+            this.checkBoxEffectiveAreaOnly.Text = "Effective area only";
             // 
             // checkShowBar
             // 
@@ -172,7 +172,7 @@ namespace ASCOM.QUANETIX
             this.Controls.Add(this.checkBoxTEC);
             this.Controls.Add(this.checkBoxClamp);
             this.Controls.Add(this.checkFocus);
-            this.Controls.Add(this.checkBoxOnly);
+            this.Controls.Add(this.checkBoxEffectiveAreaOnly);
             this.Controls.Add(this.checkShowBar);
             this.Controls.Add(this.cmdOK);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
@@ -202,7 +202,7 @@ namespace ASCOM.QUANETIX
         public System.Windows.Forms.CheckBox checkBoxTEC;
         public System.Windows.Forms.CheckBox checkBoxClamp;
         public System.Windows.Forms.CheckBox checkFocus;
-        public System.Windows.Forms.CheckBox checkBoxOnly;
+        public System.Windows.Forms.CheckBox checkBoxEffectiveAreaOnly;
         public System.Windows.Forms.CheckBox checkShowBar;
         public System.Windows.Forms.Button cmdOK;
     }

@@ -262,12 +262,12 @@ public class CameraTests : IDisposable
         Assert.Equal("50", profile.GetValue(Id, "Gain", ""));
         Assert.False(Common.FastSettingChanged);
 
-        window.button1.PerformClick();
+        window.buttonSpeed.PerformClick();
         Assert.Equal(1, Common.C_ReadoutSpeed);
-        Assert.Equal("High Speed", window.button1.Text);
-        window.button1.PerformClick();
+        Assert.Equal("High Speed", window.buttonSpeed.Text);
+        window.buttonSpeed.PerformClick();
         Assert.Equal(0, Common.C_ReadoutSpeed);
-        Assert.Equal("Normal Speed", window.button1.Text);
+        Assert.Equal("Normal Speed", window.buttonSpeed.Text);
     }
 
     [Fact]
