@@ -1434,7 +1434,6 @@ namespace ASCOM.QUANETIX
                 }
                 isBinPacked = true;
 
-                ii = 0;
                 int StartRow;
                 // For a subframe the camera has already skipped the top rows in hardware (SKIP_TOP
                 // = C_StandardStartY in Exposure), so no rows are skipped here. For a full frame
